@@ -1,0 +1,123 @@
+using System;
+using System.Configuration;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using WS_CheckOutPS;
+using Xunit;
+
+namespace WS_CheckOutPS.Tests
+{
+    /// <summary>
+    /// ConsultaNota y ValidaArticulo sobre filas propias (códigos PRU-) en la base de App.config.
+    /// </summary>
+    public class clsPruebasNotas
+    {
+        public clsPruebasNotas()
+        {
+            Ejecuta("DELETE FROM tblgralventas WHERE REF_DOC LIKE ?;", "PRU-%");
+            Ejecuta("DELETE FROM tblrenventas WHERE REF_DOC LIKE ?;", "PRU-%");
+            Ejecuta("DELETE FROM tblcatarticulos WHERE COD1_ART LIKE ?;", "PRU-%");
+            Ejecuta("DELETE FROM tblcodarticuloextra WHERE CODART_EXTRA LIKE ?;", "PRU-%");
+
+            Inserta("tblgralventas", "PRU-F1", new DateTime(2026, 12, 1, 10, 30, 0), "Nota uno", "SUC1", 150.5m);
+            Inserta("tblgralventas", "PRU-F2", new DateTime(2026, 12, 2, 9, 0, 0), "Nota dos", "SUC2", 50m);
+            Inserta("tblcatarticulos", "PRU-A1", "Articulo uno");
+            Inserta("tblcatarticulos", "PRU-A2", "Articulo dos");
+            Inserta("tblcatarticulos", "PRU-A3", "Articulo tres");
+            Inserta("tblcodarticuloextra", "PRU-EXTRA", "PRU-A1");
+            // PRU-A1: dos renglones en PRU-F1, uno con devolución parcial (3 - 1 + 2 = 4).
+            Inserta("tblrenventas", "PRU-F1", "PRU-A1", "PZA", 3m, 1m);
+            Inserta("tblrenventas", "PRU-F1", "PRU-A1", "PZA", 2m, 0m);
+            Inserta("tblrenventas", "PRU-F1", "PRU-A2", "CJA", 1m, 0m);
+            Inserta("tblrenventas", "PRU-F1", "PRU-A3", "PZA", 1m, 1m);
+            Inserta("tblrenventas", "PRU-F2", "PRU-A1", "PZA", 5m, 0m);
+        }
+
+        static void Ejecuta(string sentencia, params object[] valores)
+        {
+            new clsBaseDatos().datatableBD(sentencia, valores);
+        }
+
+        static void Inserta(string tabla, params object[] valores)
+        {
+            Ejecuta("INSERT INTO " + tabla + " VALUES (" + string.Join(", ", valores.Select(v => "?")) + ");", valores);
+        }
+
+        static void CompruebaNotaUno(string json)
+        {
+            JObject respuesta = JObject.Parse(json);
+            Assert.Equal("0", (string)respuesta["Codigo"]);
+            JToken nota = respuesta["Folios"];
+            Assert.Equal("PRU-F1", (string)nota["Folio"]);
+            Assert.Equal(new DateTime(2026, 12, 1, 10, 30, 0).ToString(new CultureInfo("es-MX")), (string)nota["Fecha"]);
+            Assert.Equal("Nota uno", (string)nota["Nota"]);
+            Assert.Equal("SUC1", (string)nota["CodigoUsuario"]);
+            Assert.Equal("150.50", (string)nota["Total"]);
+
+            var partidas = nota["Partidas"].OrderBy(p => (string)p["Codigo"])
+                .Select(p => p["Codigo"] + "|" + p["Cantidad"] + "|" + p["Unidad"] + "|" + p["Descripcion"]);
+            Assert.Equal(new[] { "PRU-A1|4.0000|PZA|Articulo uno", "PRU-A2|1.0000|CJA|Articulo dos", "PRU-A3|0.0000|PZA|Articulo tres" }, partidas);
+        }
+
+        [Fact]
+        public void ConsultaNotaDevuelveEncabezadoYPartidasNetasDeDevoluciones()
+        {
+            CompruebaNotaUno(new Funciones().ConsultaNota("{\"Folio\":\"PRU-F1\"}"));
+
+            JObject desconocida = JObject.Parse(new Funciones().ConsultaNota("{\"Folio\":\"PRU-NO\"}"));
+            Assert.Equal("1", (string)desconocida["Codigo"]);
+            Assert.Equal("No existen folios", (string)desconocida["Mensaje"]);
+        }
+
+        /// <summary>
+        /// Mono lee appSettings una vez por proceso: la cadena "DSN=" va en otro AppDomain, con una
+        /// copia de la configuración de las pruebas.
+        /// </summary>
+        [Fact]
+        public void ConsultaNotaPorDsnDeOdbc()
+        {
+            string configuracion = Path.Combine(Path.GetTempPath(), "WS_CheckOutPS.dsn.config");
+            File.WriteAllText(configuracion, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+                .Replace(ConfigurationManager.AppSettings["connStringMySQL"], "DSN=checkoutps"));
+            AppDomain dominio = AppDomain.CreateDomain("DSN", null, new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = configuracion
+            });
+            try
+            {
+                dominio.DoCallBack(ConsultaNotaEnDominio);
+                Assert.Equal("DSN=checkoutps", (string)dominio.GetData("cadena"));
+                CompruebaNotaUno((string)dominio.GetData("respuesta"));
+            }
+            finally
+            {
+                AppDomain.Unload(dominio);
+            }
+        }
+
+        static void ConsultaNotaEnDominio()
+        {
+            AppDomain.CurrentDomain.SetData("respuesta", new Funciones().ConsultaNota("{\"Folio\":\"PRU-F1\"}"));
+            AppDomain.CurrentDomain.SetData("cadena", clsBaseDatos.cxnBD);
+        }
+
+        [Theory]
+        [InlineData("{'Folios':[{'Folio':'PRU-F1'},{'Folio':'PRU-F2'}],'Articulo':'PRU-A1'}", "0", 9, "")]
+        [InlineData("{'Folios':[{'Folio':'PRU-F1'}],'Articulo':'PRU-EXTRA'}", "0", 4, "")]
+        [InlineData("{'Folios':[{'Folio':'PRU-F1'}],'Articulo':'PRU-A3'}", "0", 0, "El artículo fue devuelto por el cliente")]
+        [InlineData("{'Folios':[{'Folio':'PRU-F1'}],'Articulo':'PRU-NADA'}", "1", 0, "El artículo no está en ninguno de los folios.")]
+        [InlineData("{'Articulo':'PRU-A1'}", "2", 0, null)]
+        public void ValidaArticuloDevuelveLoQueQuedaDelArticulo(string json, string codigo, int cantidad, string mensaje)
+        {
+            JObject respuesta = JObject.Parse(new Funciones().ValidaArticulo(json));
+
+            Assert.Equal(codigo, (string)respuesta["Codigo"]);
+            Assert.Equal(cantidad, (decimal)respuesta["cantidad"]);
+            if (mensaje != null)
+                Assert.Equal(mensaje, (string)respuesta["Mensaje"]);
+        }
+    }
+}
