@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Prepara la base local con MariaDB ya en marcha (como root): la base checkoutps y su usuario,
-# que nombra connStringMySQL en src/App.config, sus tablas y el DSN de ODBC "checkoutps".
+# Prepares the local database, as root with MariaDB running: database checkoutps and the user
+# that connStringMySQL in src/App.config names, its tables, and the ODBC system DSN "checkoutps".
 set -euo pipefail
 cd "$(dirname "$0")"
 mariadb <<'SQL'

@@ -1,4 +1,4 @@
--- Tablas que leen ConsultaNota y ValidaArticulo (src/Funciones.cs).
+-- Tables read by ConsultaNota and ValidaArticulo (src/Funciones.cs).
 CREATE TABLE IF NOT EXISTS tblgralventas (
     REF_DOC VARCHAR(30) NOT NULL,
     FEC_REG DATETIME,

@@ -6,8 +6,8 @@ using System.Threading;
 namespace WS_CheckOutPS
 {
     /// <summary>
-    /// Arranque propio: hace la parte de IIS, que no está en estas máquinas (y xsp4 no arranca
-    /// bajo Mono). Hospeda Funciones con basicHttpBinding y sirve su WSDL por HTTP GET.
+    /// Self-host standing in for IIS, which these machines lack (and xsp4 dies at start under
+    /// Mono): hosts Funciones with basicHttpBinding and serves its WSDL on HTTP GET.
     /// </summary>
     public class clsServidor
     {

@@ -4,13 +4,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using WS_CheckOutPS;
 using Xunit;
 
 namespace WS_CheckOutPS.Tests
 {
     /// <summary>
-    /// ConsultaNota y ValidaArticulo sobre filas propias (códigos PRU-) en la base de App.config.
+    /// ConsultaNota and ValidaArticulo on rows of their own (codes PRU-) in App.config's database.
     /// </summary>
     public class clsPruebasNotas
     {
@@ -27,7 +26,7 @@ namespace WS_CheckOutPS.Tests
             Inserta("tblcatarticulos", "PRU-A2", "Articulo dos");
             Inserta("tblcatarticulos", "PRU-A3", "Articulo tres");
             Inserta("tblcodarticuloextra", "PRU-EXTRA", "PRU-A1");
-            // PRU-A1: dos renglones en PRU-F1, uno con devolución parcial (3 - 1 + 2 = 4).
+            // PRU-A1: two lines on PRU-F1, one partly returned (3 - 1 + 2 = 4).
             Inserta("tblrenventas", "PRU-F1", "PRU-A1", "PZA", 3m, 1m);
             Inserta("tblrenventas", "PRU-F1", "PRU-A1", "PZA", 2m, 0m);
             Inserta("tblrenventas", "PRU-F1", "PRU-A2", "CJA", 1m, 0m);
@@ -72,8 +71,8 @@ namespace WS_CheckOutPS.Tests
         }
 
         /// <summary>
-        /// Mono lee appSettings una vez por proceso: la cadena "DSN=" va en otro AppDomain, con una
-        /// copia de la configuración de las pruebas.
+        /// Mono reads appSettings once per process, so the "DSN=" string runs in another AppDomain
+        /// with a copy of the tests' config.
         /// </summary>
         [Fact]
         public void ConsultaNotaPorDsnDeOdbc()

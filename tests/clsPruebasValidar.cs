@@ -1,7 +1,6 @@
 using System.Configuration;
 using System.ServiceModel;
 using Newtonsoft.Json.Linq;
-using WS_CheckOutPS;
 using Xunit;
 
 namespace WS_CheckOutPS.Tests
