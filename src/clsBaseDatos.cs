@@ -14,12 +14,12 @@ namespace WS_CheckOutPS
     public class clsBaseDatos
     {
         /// <summary>
-        /// These connections are static, so every instance and every request shares the same
-        /// connection objects.
+        /// Each instance has its own connection objects, so requests, which make their own
+        /// instance, do not share one.
         /// </summary>
-        private static DbConnection conexionMySQL = new System.Data.Odbc.OdbcConnection();
-        private static MySqlConnection cxnMySQL = new MySqlConnection();
-        private static System.Data.SqlClient.SqlConnection conexionMSSQL = new System.Data.SqlClient.SqlConnection();
+        private DbConnection conexionMySQL = new System.Data.Odbc.OdbcConnection();
+        private MySqlConnection cxnMySQL = new MySqlConnection();
+        private System.Data.SqlClient.SqlConnection conexionMSSQL = new System.Data.SqlClient.SqlConnection();
         private string sNombreBD;
         internal string mensaje;
         public static string cxnBD = "";
@@ -54,8 +54,8 @@ namespace WS_CheckOutPS
         }
 
         /// <summary>
-        /// Replaces the shared ODBC connection with one built from the given string, and opens it
-        /// once only to read the database name.
+        /// Replaces this instance's ODBC connection with one built from the given string, and opens
+        /// it once only to read the database name.
         /// </summary>
         public void ConexionBD(string conexion)
         {
@@ -181,10 +181,10 @@ namespace WS_CheckOutPS
             //Ejecutar siempre y cuando el string tenga algun valor
             if (cadena.Length > 0)
             {
-                // A connection string starting with "Data" sends the call to the MySqlClient path
-                // rather than ODBC or SqlClient; the same test is used by datatableBD and
+                // With DataBaseType MySQL, a connection string starting with "Data" sends the call
+                // to the MySqlClient path rather than ODBC; the same test is used by datatableBD and
                 // stringValor.
-                if (cxnBD.Substring(0, 4) == "Data")
+                if (tipo == "MySQL" && cxnBD.Substring(0, 4) == "Data")
                 {
                     resultado = Guarda(cadena);
                 }
@@ -241,7 +241,7 @@ namespace WS_CheckOutPS
         public DataTable datatableBD(string sentencia, params object[] valores)
         {
             DataTable resultado;
-            if (cxnBD.Substring(0, 4) == "Data")
+            if (tipo == "MySQL" && cxnBD.Substring(0, 4) == "Data")
             {
                 resultado = DatosDataTableMysql(sentencia, valores);
             }
@@ -302,7 +302,7 @@ namespace WS_CheckOutPS
         {
             string salida = "";
 
-            if (cxnBD.Substring(0, 4) == "Data")
+            if (tipo == "MySQL" && cxnBD.Substring(0, 4) == "Data")
             {
                 salida = stringMy(sentencia, valores);
             }
@@ -353,7 +353,7 @@ namespace WS_CheckOutPS
                 DataTable dtDatos = new DataTable();
                 try
                 {
-                    // A new connection is made from the shared string each call, so parallel
+                    // A new connection is made from the instance's string each call, so parallel
                     // requests on this path do not share one connection.
                     using (MySqlConnection connection = new MySqlConnection(cxnMySQL.ConnectionString))
                     {
@@ -387,7 +387,7 @@ namespace WS_CheckOutPS
                 }
                 catch (Exception ex)
                 {
-
+                    throw;
                 }
                 return dtDatos;
         }
@@ -474,6 +474,7 @@ namespace WS_CheckOutPS
                 }
                 catch (Exception ex)
                 {
+                    mensaje = ex.Message + " --- " + ex.InnerException + " --- " + sentencia;
                     resultado = false;
                 }
                 return resultado;

@@ -17,7 +17,6 @@ namespace WS_CheckOutPS
                 clsRespuestaNV c = JsonConvert.DeserializeObject<clsRespuestaNV>(json);
                 Mensaje = c.Mensaje;
                 Codigo = c.Codigo;
-                // Partidas is not copied here, so a header built from JSON has no lines.
                 Folios = c.Folios;
             }
         }
@@ -44,6 +43,7 @@ namespace WS_CheckOutPS
                 Nota = c.Nota;
                 CodigoUsuario = c.CodigoUsuario;
                 Total = c.Total;
+                Partidas = c.Partidas;
             }
         }
 

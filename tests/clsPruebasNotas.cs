@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -71,16 +72,15 @@ namespace WS_CheckOutPS.Tests
         }
 
         /// <summary>
-        /// Mono reads appSettings once per process, so the "DSN=" string runs in another AppDomain
-        /// with a copy of the tests' config.
+        /// Mono reads appSettings once per process, so other settings run in another AppDomain with
+        /// an edited copy of the tests' config; there ConsultaNota runs on several threads at once,
+        /// as concurrent requests do. Returns the answers and the connection string in use.
         /// </summary>
-        [Fact]
-        public void ConsultaNotaPorDsnDeOdbc()
+        static string[] ConsultaNotaConAjustes(Func<string, string> edita, out string cadena)
         {
-            string configuracion = Path.Combine(Path.GetTempPath(), "WS_CheckOutPS.dsn.config");
-            File.WriteAllText(configuracion, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
-                .Replace(ConfigurationManager.AppSettings["connStringMySQL"], "DSN=checkoutps"));
-            AppDomain dominio = AppDomain.CreateDomain("DSN", null, new AppDomainSetup
+            string configuracion = Path.GetTempFileName();
+            File.WriteAllText(configuracion, edita(File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)));
+            AppDomain dominio = AppDomain.CreateDomain("Ajustes", null, new AppDomainSetup
             {
                 ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
                 ConfigurationFile = configuracion
@@ -88,19 +88,62 @@ namespace WS_CheckOutPS.Tests
             try
             {
                 dominio.DoCallBack(ConsultaNotaEnDominio);
-                Assert.Equal("DSN=checkoutps", (string)dominio.GetData("cadena"));
-                CompruebaNotaUno((string)dominio.GetData("respuesta"));
+                cadena = (string)dominio.GetData("cadena");
+                return (string[])dominio.GetData("respuestas");
             }
             finally
             {
                 AppDomain.Unload(dominio);
+                File.Delete(configuracion);
             }
         }
 
         static void ConsultaNotaEnDominio()
         {
-            AppDomain.CurrentDomain.SetData("respuesta", new Funciones().ConsultaNota("{\"Folio\":\"PRU-F1\"}"));
+            string[] respuestas = new string[8];
+            Thread[] hilos = Enumerable.Range(0, respuestas.Length)
+                .Select(i => new Thread(() => respuestas[i] = new Funciones().ConsultaNota("{\"Folio\":\"PRU-F1\"}"))).ToArray();
+            foreach (Thread hilo in hilos)
+                hilo.Start();
+            foreach (Thread hilo in hilos)
+                hilo.Join();
+            AppDomain.CurrentDomain.SetData("respuestas", respuestas);
             AppDomain.CurrentDomain.SetData("cadena", clsBaseDatos.cxnBD);
+        }
+
+        [Fact]
+        public void ConsultaNotaPorDsnDeOdbcConPeticionesALaVez()
+        {
+            string cadena;
+            string[] respuestas = ConsultaNotaConAjustes(c => c.Replace(ConfigurationManager.AppSettings["connStringMySQL"], "DSN=checkoutps"), out cadena);
+
+            Assert.Equal("DSN=checkoutps", cadena);
+            foreach (string respuesta in respuestas)
+                CompruebaNotaUno(respuesta);
+        }
+
+        /// <summary>
+        /// A failure is code 2 with the provider's error, never "No existen folios": a MySql.Data
+        /// login that fails, and MSSQL with a usual "Data Source=" string, which must go through
+        /// SqlClient (no SQL Server runs here).
+        /// </summary>
+        [Theory]
+        [InlineData("User Id=checkout;", "User Id=nadie;", "Access denied")]
+        [InlineData("value=\"MySQL\"", "value=\"MSSQL\"", "SNI")]
+        public void ConsultaNotaConFallaDeLaBaseDevuelveCodigoDos(string buscar, string reemplazo, string error)
+        {
+            string cadena;
+            // connStringMSSQL becomes a usual "Data Source=" string that gives up soon, as no server
+            // answers.
+            string[] respuestas = ConsultaNotaConAjustes(c => c.Replace(buscar, reemplazo)
+                .Replace("\"Server=localhost;", "\"Data Source=localhost;Connect Timeout=1;"), out cadena);
+
+            foreach (string respuesta in respuestas)
+            {
+                JObject nota = JObject.Parse(respuesta);
+                Assert.Equal("2", (string)nota["Codigo"]);
+                Assert.Contains(error, (string)nota["Mensaje"]);
+            }
         }
 
         [Theory]
