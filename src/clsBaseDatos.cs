@@ -40,13 +40,13 @@ namespace WS_CheckOutPS
                     // the MySqlConnection. Substring throws if the setting has fewer than three
                     // characters.
                     if (cxnBD.Substring(0, 3).ToUpper() == "DSN")
-                        conexionMySQL.ConnectionString = System.Configuration.ConfigurationSettings.AppSettings["connStringMySQL"].ToString();
+                        conexionMySQL.ConnectionString = cxnBD;
                     else
-                        cxnMySQL.ConnectionString = System.Configuration.ConfigurationSettings.AppSettings["connStringMySQL"].ToString();
+                        cxnMySQL.ConnectionString = cxnBD;
                     break;
                 case "MSSQL":
                     tipo = "MSSQL";
-                    conexionMSSQL.ConnectionString = System.Configuration.ConfigurationSettings.AppSettings["connStringMSSQL"].ToString();
+                    conexionMSSQL.ConnectionString = ConfigurationSettings.AppSettings["connStringMSSQL"].ToString();
                     cxnBD = conexionMSSQL.ConnectionString;
                     break;
             }
@@ -59,13 +59,10 @@ namespace WS_CheckOutPS
         /// </summary>
         public void ConexionBD(string conexion)
         {
-            string cadena = conexion;
             // Conexion a la base de datos
-            conexionMySQL = null;
-            DbProviderFactory factory = null;
-            factory = DbProviderFactories.GetFactory("System.Data.Odbc");
+            DbProviderFactory factory = DbProviderFactories.GetFactory("System.Data.Odbc");
             conexionMySQL = factory.CreateConnection();
-            conexionMySQL.ConnectionString = cadena;
+            conexionMySQL.ConnectionString = conexion;
 
             try
             {
@@ -249,7 +246,6 @@ namespace WS_CheckOutPS
             {
                 mensaje = sentencia;
                 DbDataAdapter adapter;
-                DbProviderFactory factory = null;
                 string stringFactoria = "System.Data.";
 
                 switch (ConfigurationSettings.AppSettings["DataBaseType"].ToString())
@@ -262,9 +258,8 @@ namespace WS_CheckOutPS
                             break;
                 }
 
-                factory = DbProviderFactories.GetFactory(stringFactoria);
-                DbCommand comando = null;
-                comando = factory.CreateCommand();
+                DbProviderFactory factory = DbProviderFactories.GetFactory(stringFactoria);
+                DbCommand comando = factory.CreateCommand();
                 // Only the MySQL (ODBC) path keeps the ? marks; SqlClient needs the @p names.
                 comando.CommandText = preparaSentencia(sentencia, tipo == "MySQL", valores);
                 agregaParametros(comando, valores);
@@ -336,7 +331,7 @@ namespace WS_CheckOutPS
                         salida = reader.GetValue(0).ToString();
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     salida = "";
                 }
@@ -385,7 +380,7 @@ namespace WS_CheckOutPS
                         connection.Dispose();
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     throw;
                 }
@@ -430,7 +425,7 @@ namespace WS_CheckOutPS
                     connection.Dispose();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
